@@ -344,14 +344,13 @@ public partial class RMScript : RandomMap
 
     void createPath(List<InfluencePoint> waypoints, int pointsPerWaypoint, string name, string pathTexture, float minSize, float maxSize, float coherence, int smoothDistance, float randomness)
     {
-        // Each waypoint leg is cut into pointsPerWaypoint pieces: 4 gives steps of 0.25. The inner
-        // loop stops one short, so the final piece of each leg (from 0.75 to 1.0 here) is not
-        // built, and pointsPerWaypoint of 1 builds nothing.
+        // Each waypoint leg is cut into pointsPerWaypoint pieces: 4 gives steps of 0.25, the last
+        // piece running from 0.75 to the next waypoint at 1.0.
         float curveSize = 1.0f / pointsPerWaypoint;
         for (int i = 0; i < waypoints.Count - 1; i++)
         {
             InfluenceSegment waypointSegment = new InfluenceSegment(waypoints[i].xFraction, waypoints[i].zFraction, waypoints[i + 1].xFraction, waypoints[i + 1].zFraction);
-            for (int j = 0; j < pointsPerWaypoint - 1; j++)
+            for (int j = 0; j < pointsPerWaypoint; j++)
             {
                 float x, z, xEnd, zEnd;
                 waypointSegment.GetPoint(curveSize * j, out x, out z);

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Random_Map_Scripting;
 using Xunit;
@@ -109,5 +111,67 @@ public class RMScriptTests
 
         Assert.Equal(new[] { "Info: MAP SETTINGS: bIsREPEAT:[True], bIsELITE:[True], bIsLEGENDARY:[False], region:[Greek Inland], MainPlayerID:[2]" }, Lines(log, "Info"));
         Assert.Equal(new[] { "Difficulty: Elite (Repeat)" }, Lines(log, "Difficulty"));
+    }
+
+    // The terrain and object tools are private members for the map's own code.
+    static RMScript InitializedScript()
+    {
+        RandomMap.Reset();
+        RMScript script = new RMScript();
+        Tool(script, "UtilsGT_Init");
+        return script;
+    }
+
+    static object Tool(RMScript script, string name, params object[] args)
+    {
+        return typeof(RMScript).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(script, args);
+    }
+
+    static string[] AreaNames() => Lines(RandomMap.Log.ToArray(), "Area").Select(l => l.Split(':')[0].Substring(5)).ToArray();
+
+    [Fact]
+    public void CreatePathBuildsEveryPieceOfEachLeg()
+    {
+        RMScript script = InitializedScript();
+        var waypoints = new List<InfluencePoint>
+        {
+            new InfluencePoint { xFraction = 0.0f, zFraction = 0.5f },
+            new InfluencePoint { xFraction = 0.5f, zFraction = 0.5f },
+            new InfluencePoint { xFraction = 0.5f, zFraction = 1.0f },
+        };
+        Tool(script, "createPath", waypoints, 4, "Path", "Dirt", 0.01f, 0.02f, 0.5f, 2, 0.0f);
+
+        Assert.Equal(new[] { "Path00", "Path01", "Path02", "Path03", "Path10", "Path11", "Path12", "Path13" }, AreaNames());
+        // The last piece runs from 0.875 to the last waypoint at 1.0.
+        Assert.Equal("Area Path13: Dirt at (0.5, 0.9375) size 0.01-0.02 [Path]", RandomMap.Log.Last());
+
+        RandomMap.Log.Clear();
+        Tool(script, "createPath", waypoints, 1, "Road", "Dirt", 0.01f, 0.02f, 0.5f, 2, 0.0f);
+        Assert.Equal(new[] { "Road00", "Road10" }, AreaNames());
+    }
+
+    [Fact]
+    public void PlaceResourceInQuadrantsGivesTheRemainderToTheFirstQuadrants()
+    {
+        RMScript script = InitializedScript();
+        int[] counts = new int[4];
+        Tool(script, "PlaceResourceInQuadrants", 7, (QuadrantPlacement)((xSign, zSign, quadrant, count) => counts[quadrant] = count));
+
+        Assert.Equal(new[] { 2, 2, 2, 1 }, counts);
+    }
+
+    [Fact]
+    public void IndividualBuildsStopAfterFailuresInARow()
+    {
+        // A location off the map makes every build fail.
+        RMScript script = InitializedScript();
+        Tool(script, "createCliffs", null, "Cliff", 10, 0.01f, 0.02f, "CliffGreek", 1, 0.5f, 0.1f, 1.0f, 0, 0, 0, 5.0f, 10.0f, 0.5f, 2,
+            6.0f, 1.0f, 0.5f, false, "CliffMix", 1.5f, 0.5f, false, null, buildTerrainSettings.eBuildIndividual);
+        Assert.Equal(new[] { "Cliff0", "Cliff1" }, AreaNames());
+
+        RandomMap.Log.Clear();
+        Tool(script, "createIslands", null, "Island", 10, 0.01f, 0.02f, 1.0f, "IslandMix", 0.5f, 2, 2, ElevationType.ELEVATION_NONE,
+            0.1f, 2, 0.5f, 1.0f, 0.0f, 1.5f, 0.5f, null, null, buildTerrainSettings.eBuildIndividual);
+        Assert.Equal(new[] { "Island0", "Island1", "Island2", "Island3", "Island4" }, AreaNames());
     }
 }
