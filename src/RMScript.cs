@@ -898,15 +898,13 @@ public partial class RMScript : RandomMap
         Grouping vil7 = new Grouping("Village7", "C08/Custom/ACOI_S11_Village7");
 
         List<Grouping> vilGroupings = new List<Grouping>(new Grouping[] { vil1, vil2, vil3, vil4, vil5, vil6, vil7 });
-        // System.Random is seeded from the clock, not from the map's own random stream, so the
-        // village order is not reproduced by replaying the same map seed.
-        Random rand = new Random();
         // Fisher–Yates shuffle: each pass swaps the last unshuffled slot with a random slot at or
-        // before it, so every ordering of the seven villages is equally likely. The upper bound of
-        // Next is exclusive, hence ndx + 1 so an element may stay in place.
+        // before it, so every ordering of the seven villages is equally likely. It draws from the
+        // map's own random stream, so the same seed gives the same order, and RandInt includes
+        // its upper bound so an element may stay in place.
         for (int ndx = vilGroupings.Count - 1; ndx > 0; --ndx)
         {
-            int swapIndex = rand.Next(0, ndx + 1);
+            int swapIndex = RandomMap.RandInt(0, ndx);
             Grouping temp = vilGroupings[ndx];
             vilGroupings[ndx] = vilGroupings[swapIndex];
             vilGroupings[swapIndex] = temp;
@@ -917,7 +915,7 @@ public partial class RMScript : RandomMap
         {
             vilGroupings[ndxVil].SetGroupingPlaceOffMapOK(true);
             // After the shuffle, each fixed location receives a random village, so which village
-            // sits in the centre spot changes between runs.
+            // sits in the centre spot changes with the map seed.
             vilGroupings[ndxVil].PlaceAtLoc(2, IndConVillageLoc[ndxVil, 0], IndConVillageLoc[ndxVil, 1], 1);
         }
         #endregion

@@ -84,10 +84,14 @@ public class RMScriptTests
     [Fact]
     public void EgyptianMainPlayerWithoutCoop()
     {
-        NewGame(true);
-        RandomMap.Players[1] = ("Egyptian", 2, true);
-        RandomMap.Players[2] = ("Greek", 1, false);
-        string[] log = RunMain();
+        string[] Run()
+        {
+            NewGame(true);
+            RandomMap.Players[1] = ("Egyptian", 2, true);
+            RandomMap.Players[2] = ("Greek", 1, false);
+            return RunMain();
+        }
+        string[] log = Run();
 
         Assert.Equal(new[] { "In_Bldg_Fortress", "CustomBarracks", "CustomStables", "CustomArcheryRange", "CustomMahoutCamp", "CustomArmoryEgypt" },
             Lines(log, "Object").Select(l => l.Split(' ')[1].TrimEnd(':')));
@@ -95,6 +99,9 @@ public class RMScriptTests
         Assert.Equal(new[] { "Difficulty: Normal" }, Lines(log, "Difficulty"));
         Assert.Equal(6, Lines(log, "Tech player 1 ").Length);
         Assert.Equal(6, Lines(log, "Tech").Length);
+
+        // The same map seed gives the same village order.
+        Assert.Equal(Lines(log, "Grouping"), Lines(Run(), "Grouping"));
     }
 
     [Fact]
