@@ -30,9 +30,8 @@ public partial class RMScript : RandomMap
             theArea.SetMaxBlobDistance(maxBlobDistance);
             // The peak height scales linearly with the rolled size: minHillTiles=10,
             // maxHillTiles=30, heights 4..12 and a 20-tile hill give 4 + 8 * 10 / 20 = 8. Equal
-            // min and max tile counts divide by zero, and because the operands are ints until the
-            // float term, a zero divisor here is an integer division fault rather than infinity.
-            float maxHeight = lowestMaxHeight + (largestMaxHeight - lowestMaxHeight) * (areaSize - minHillTiles) / (maxHillTiles - minHillTiles);
+            // min and max tile counts give the lowest height rather than dividing by zero.
+            float maxHeight = lowestMaxHeight + (largestMaxHeight - lowestMaxHeight) * (areaSize - minHillTiles) / Math.Max(1, maxHillTiles - minHillTiles);
             // The lower bound of 2.0 means a maxHeight below 2 passes an inverted range to
             // RandFloat; keep lowestMaxHeight at 2 or above.
             float height = RandomMap.RandFloat(2.0f, maxHeight);
