@@ -506,35 +506,35 @@ public partial class RMScript : RandomMap
     {
         for (int i = 0; i < desiredCount; i++)
         {
-            Area gaulMine1 = new Area(areaName + i);
-            gaulMine1.SetWarnFailure(false);
+            Area mineArea = new Area(areaName + i);
+            mineArea.SetWarnFailure(false);
             // The distances are used as the area size fractions here, not as placement distances.
-            gaulMine1.SetSize(minDistance, maxDistance);
-            gaulMine1.SetCoherence(1f);
-            gaulMine1.AddToClass(mClassMineCluster);
+            mineArea.SetSize(minDistance, maxDistance);
+            mineArea.SetCoherence(1f);
+            mineArea.AddToClass(mClassMineCluster);
 
             if (xLocFraction >= 0.0f && zLocFraction >= 0.0f)
             {
-                gaulMine1.SetLocation(xLocFraction, zLocFraction);
+                mineArea.SetLocation(xLocFraction, zLocFraction);
             }
             if (constraints != null)
             {
                 foreach (Constraint c in constraints)
                 {
-                    gaulMine1.AddConstraint(c);
+                    mineArea.AddConstraint(c);
                 }
             }
 
-            if (gaulMine1.Build())
+            if (mineArea.Build())
             {
-                ObjectDef gaulstoneObject1 = new ObjectDef(areaName + i + " Stone");
-                gaulstoneObject1.AddItem(stoneMineSizeLookup(size), 1, 0.0f);
-                gaulstoneObject1.PlaceInArea(0, gaulMine1, clusterObjects);
+                ObjectDef stoneObject = new ObjectDef(areaName + i + " Stone");
+                stoneObject.AddItem(stoneMineSizeLookup(size), 1, 0.0f);
+                stoneObject.PlaceInArea(0, mineArea, clusterObjects);
 
-                ObjectDef gaulgoldObject1 = new ObjectDef(areaName + i + " Gold");
-                gaulgoldObject1.AddItem(goldMineSizeLookup(size), 1, 0.0f);
+                ObjectDef goldObject = new ObjectDef(areaName + i + " Gold");
+                goldObject.AddItem(goldMineSizeLookup(size), 1, 0.0f);
                 // One more gold mine than stone mines is placed in each cluster.
-                gaulgoldObject1.PlaceInArea(0, gaulMine1, (clusterObjects + 1));
+                goldObject.PlaceInArea(0, mineArea, (clusterObjects + 1));
             }
 
         }
