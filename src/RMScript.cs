@@ -859,7 +859,7 @@ public partial class RMScript : RandomMap
             RandomMap.AddObjectReplacement("In_Bldg_MahoutCamp", "CustomMahoutCamp2");
         }
 
-        // Egyption players use the eygption armory - swap it out.
+        // Egyptian players use the Egyptian armory - swap it out.
         if (playerCivMain == "Egyptian")
         {
             RandomMap.AddObjectReplacement("In_Bldg_Armory", "CustomArmoryEgypt");
